@@ -190,7 +190,7 @@ public class Creature : MonoBehaviour {
     var dirToPlayer = directionToPlayer();
     // Only the four straight directions qualify; diagonal results from directionToPlayer are above
     // West and fall through to the random search.
-    if (dirToPlayer <= mazeDirectionIndex.kDirectionWest && canWalkStraightToPlayer(dirToPlayer)) {
+    if (dirToPlayer <= mazeDirectionIndex.kLeft && canWalkStraightToPlayer(dirToPlayer)) {
       pos = maze.stepPositionInDirection(pos, dirToPlayer);
       facingDirection = dirToPlayer;
 
@@ -207,7 +207,7 @@ public class Creature : MonoBehaviour {
 
       // The top bit of the random byte picks the starting turn, and about one call in four shifts
       // it by one, varying the order of the directions scanned.
-      int turnInt = (rand & 0x80) == 0 ? (int)mazeDirectionIndex.kDirectionWest : (int)mazeDirectionIndex.kDirectionNorth;
+      int turnInt = (rand & 0x80) == 0 ? (int)mazeDirectionIndex.kLeft : (int)mazeDirectionIndex.kUp;
       int turnDir = turnInt + ((int)(rand & 0x03) == 0 ? 1 : 0); 
       for (int i = 0; i < (int)mazeDirectionIndex.kDirectionCount; ++i) {
 
@@ -215,9 +215,9 @@ public class Creature : MonoBehaviour {
         // left or right; turning back is tried last
         //
         var add = i == ((int)mazeDirectionIndex.kDirectionCount - 1) ? 
-          (int)mazeDirectionIndex.kDirectionSouth : (turnDir % 3 == 0 ? 
-            (int)mazeDirectionIndex.kDirectionNorth : (turnDir % 2 == 0 ? 
-              (int)mazeDirectionIndex.kDirectionEast : (int)mazeDirectionIndex.kDirectionWest));
+          (int)mazeDirectionIndex.kDown : (turnDir % 3 == 0 ? 
+            (int)mazeDirectionIndex.kUp : (turnDir % 2 == 0 ? 
+              (int)mazeDirectionIndex.kRight : (int)mazeDirectionIndex.kLeft));
         
         turnDir++;
 
@@ -280,7 +280,7 @@ public class Creature : MonoBehaviour {
 
   bool canWalkStraightToPlayer(mazeDirectionIndex dirToPlayer)
   {
-    if (dirToPlayer > mazeDirectionIndex.kDirectionWest) {
+    if (dirToPlayer > mazeDirectionIndex.kLeft) {
       return false;
     }
 
@@ -308,11 +308,11 @@ public class Creature : MonoBehaviour {
     var player = gameController.player;
 
     if (mapPosition.x == player.mapPosition.x) {
-      return (mapPosition.y < player.mapPosition.y) ? mazeDirectionIndex.kDirectionSouth : mazeDirectionIndex.kDirectionNorth;
+      return (mapPosition.y < player.mapPosition.y) ? mazeDirectionIndex.kDown : mazeDirectionIndex.kUp;
     }
 
     if (mapPosition.y == player.mapPosition.y) {
-      return (mapPosition.x < player.mapPosition.x) ? mazeDirectionIndex.kDirectionEast : mazeDirectionIndex.kDirectionWest;
+      return (mapPosition.x < player.mapPosition.x) ? mazeDirectionIndex.kRight : mazeDirectionIndex.kLeft;
     }
 
     // player and creature in different rows and columns

@@ -80,7 +80,7 @@ public class GraphicsManager : MonoBehaviour {
                 faintTorch.lightPhysical--;
                 faintTorch.lightMagical--;
             }
-            gameController.currentMaze.drawPlayersView(player, examineRoom:false, examineMode:gameController.examineMode, faintTorch:faintTorch);
+            gameController.currentMaze.drawPlayersView(player, examineMode:gameController.examineMode, torchOverride: faintTorch);
 
             yield return new WaitForSeconds(0.75f);
         }
@@ -101,7 +101,7 @@ public class GraphicsManager : MonoBehaviour {
                 faintTorch.lightPhysical++;
                 faintTorch.lightMagical++;
             }
-            gameController.currentMaze.drawPlayersView(player, examineRoom: false, examineMode: gameController.examineMode, faintTorch: faintTorch);
+            gameController.currentMaze.drawPlayersView(player, examineMode: gameController.examineMode, torchOverride: faintTorch);
             yield return new WaitForSeconds(0.75f);
         }
 
@@ -157,7 +157,7 @@ public class GraphicsManager : MonoBehaviour {
             int maxX = Mathf.Max(startX, endX);
             for (int x = startX; x >= 0 && x <= maxX; x += delta) {
                 screen.clearScreen(drawableScreenIndex.kTopScreen);
-                screen.drawVectorListArray(dungeonVLAs[(int)dungeonTypeIndex.kPlayerWalls], 127f, fadeFactor); // 127 = 0x7F
+                screen.drawVectorListArray(dungeonVLAs[(int)dungeonTypeIndex.kTurnHorizontalLines], 127f, fadeFactor); // 127 = 0x7F
                 screen.plotLine(new Vector2(x, turnTopLineY), new Vector2(x, turnBottomLineY), fadeFactor);
                 screen.applyChanges(drawableScreenIndex.kTopScreen);
                 yield return new WaitForSeconds(turnDelay);
@@ -215,7 +215,7 @@ public class GraphicsManager : MonoBehaviour {
     public void clearStatusAndBottomScreens(bool displayCopyright = false) {
         screen.clearScreen(drawableScreenIndex.kStatusScreen);
         if (displayCopyright) {
-            screen.drawString(drawableScreenIndex.kStatusScreen, copyright, IntVector2.zero(), leftJustified:true);
+            screen.drawString(drawableScreenIndex.kStatusScreen, copyright, IntVector2.zero(), inverse: true);
         }
         screen.applyChanges(drawableScreenIndex.kStatusScreen);
         clearBottomScreen();
@@ -399,9 +399,9 @@ public class GraphicsManager : MonoBehaviour {
 
                 // draw each dungeon feature in this room
                 foreach (dungeonTypeIndex dtIndex in room.roomFeatures) { 
-                    // Feature types from kDiamondButtonOn up to but not including kPlayerWalls are
-                    // lit by the torch's magical light.
-                    bool magical = dtIndex >= dungeonTypeIndex.kDiamondButtonOn && dtIndex < dungeonTypeIndex.kPlayerWalls;
+                    // Feature types from kPeekingMagicCreatureLeft up to but not including
+                    // kTurnHorizontalLines are lit by the torch's magical light.
+                    bool magical = dtIndex >= dungeonTypeIndex.kPeekingMagicCreatureLeft && dtIndex < dungeonTypeIndex.kTurnHorizontalLines;
                     fadeFactor = calcFadeFactor(litTorch, index, magical);
                     screen.drawVectorListArray(dungeonVLAs[(int)dtIndex], scale, fadeFactor);
                 }
@@ -467,7 +467,7 @@ public class GraphicsManager : MonoBehaviour {
         onSecondLine = false;
         // The lit torch is listed first and skipped in the loop so it is not shown twice.
         if (null != player.litTorch && player.backpack.Contains(player.litTorch)) {
-            screen.drawString(drawableScreenIndex.kTopScreen, player.litTorch.displayName(), new IntVector2(0, yPos), leftJustified: true); // always starts on left
+            screen.drawString(drawableScreenIndex.kTopScreen, player.litTorch.displayName(), new IntVector2(0, yPos), inverse: true); // always starts on left
             onSecondLine = true; // causes next item (or blank space) to be on right
         }
 

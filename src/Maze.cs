@@ -369,7 +369,7 @@ public class Maze : MonoBehaviour
                 Creature creatureLeft = mazeManager.creatureManager.creatureAtPosition(stepPositionInDirection(pos, leftDir), mazeLevel);
                 if (null != creatureLeft)
                 {
-                    dungeonFeatures.Add(creatureLeft.attackStrengthMagical > 0 ? dungeonTypeIndex.kCreatureLeftMagical : dungeonTypeIndex.kCreatureLeft);
+                    dungeonFeatures.Add(creatureLeft.attackStrengthMagical > 0 ? dungeonTypeIndex.kPeekingMagicCreatureLeft : dungeonTypeIndex.kPeekingCreatureLeft);
                 }
                 break;
             case 1:
@@ -411,7 +411,7 @@ public class Maze : MonoBehaviour
                 Creature creatureRight = mazeManager.creatureManager.creatureAtPosition(stepPositionInDirection(pos, rightDir), mazeLevel);
                 if (null != creatureRight)
                 {
-                    dungeonFeatures.Add(creatureRight.attackStrengthMagical > 0 ? dungeonTypeIndex.kCreatureRightMagical : dungeonTypeIndex.kCreatureRight);
+                    dungeonFeatures.Add(creatureRight.attackStrengthMagical > 0 ? dungeonTypeIndex.kPeekingMagicCreatureRight : dungeonTypeIndex.kPeekingCreatureRight);
                 }
                 break;
             case 1:

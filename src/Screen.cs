@@ -50,7 +50,7 @@ public class Screen : MonoBehaviour
     //
     // maze screen always uses the map screen type
     //
-    var scIndex = (screenIndex == drawableScreenIndex.kMazeScreen) ? screenTypeIndex.kMapScreen : currentScreenTypeIndex;
+    var scIndex = (screenIndex == drawableScreenIndex.kMazeScreen) ? screenTypeIndex.kMazeScreen : currentScreenTypeIndex;
 
     var screenTypeTexture = screenTypes[(int)scIndex].texture;
 

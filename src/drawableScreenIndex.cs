@@ -14,5 +14,8 @@ public enum drawableScreenIndex
     kBottomScreen,
 
     /* The drawable screen corresponding to where the maze is displayed. */
-    kMazeScreen
+    kMazeScreen,
+
+    /* The number of drawable screens. */
+    kDrawableScreenCount
 };

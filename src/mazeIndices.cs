@@ -9,7 +9,9 @@ public enum mazeDirectionIndex
 	/// into it.
 	/// </summary>
 	kUp, kRight, kDown, kLeft,
-	kRightUp, kRightDown, kLeftUp, kLeftDown
+	kRightUp, kRightDown, kLeftUp, kLeftDown,
+	// The number of straight directions, which come first.
+	kDirectionCount = 4
 }
 
 //Describe an enumerated bit field of the possible room features

@@ -20,5 +20,8 @@ public enum screenTypeIndex
     kWhiteScreenWithStripe,
 
     //The maze screen
-    kMazeScreen
+    kMazeScreen,
+
+    //The black background of a level reached by climbing up
+    kUpstairsScreen
 }
