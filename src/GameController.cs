@@ -1093,8 +1093,7 @@ public class GameController : MonoBehaviour
         // The flask in the hand always becomes an empty one before its effect is applied.
         Destroy(flask.gameObject);
         var emptyFlaskObj = Instantiate(emptyFlaskPrefab);
-        flask = emptyFlaskObj.GetComponent<Item>();
-        player.putItemInHand(h, flask);
+        player.putItemInHand(h, emptyFlaskObj.GetComponent<Item>());
         refreshStatusScreen();
         switch (flask.adjective.name)
         {

@@ -29,6 +29,41 @@ static class Scene
         return gameController;
     }
 
+    /// <summary>Stops the creatures, so that only the player acts.</summary>
+    public static void calm(GameController gameController)
+    {
+        gameController.mazeManager.creatureManager.activateCreaturesOnLevel(-1);
+    }
+
+    /// <summary>An item made from its prefab, as a load makes it, put in a hand.</summary>
+    public static Item give(GameController gameController, hand h, string prefabName)
+    {
+        var item = PrefabFactory.gameObjectForPrefabName(prefabName).GetComponent<Item>();
+        gameController.player.putItemInHand(h, item);
+        return item;
+    }
+
+    /// <summary>A creature of the player's level moved into the player's room.</summary>
+    public static Creature creatureHere(GameController gameController)
+    {
+        var creature = gameController.mazeManager.creatureManager.creatureLists[gameController.player.mazeLevel].creatures[0];
+        creature.mapPosition = new IntVector2(gameController.player.mapPosition);
+        return creature;
+    }
+
+    public static string bottom(GameController gameController)
+    {
+        var rows = new string[4];
+        for (int row = 0; row < 4; row++)
+            rows[row] = text(gameController, drawableScreenIndex.kBottomScreen, row);
+        return string.Join("|", rows);
+    }
+
+    public static string status(GameController gameController)
+    {
+        return text(gameController, drawableScreenIndex.kStatusScreen, 0);
+    }
+
     public static void play(string text, float seconds)
     {
         Engine.Type(text);
