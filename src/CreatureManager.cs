@@ -194,6 +194,7 @@ public class CreatureManager : MonoBehaviour {
 	
 		newCreature.transform.parent = maze.transform;
 		Creature newCreatureComponent = newCreature.GetComponent<Creature> ();
+		newCreatureComponent.gameController = gameController;
 		newCreatureComponent.mazeLevel = mazeLevel;
 		// Starts off the map and inactive; it has no position until placed.
 		newCreatureComponent.mapPosition = new IntVector2 (-1, -1);
