@@ -125,21 +125,13 @@ namespace UnityEngine
             Console.Error.WriteLine(e);
         }
 
-        static IEnumerable<MonoBehaviour> behaviours()
-        {
-            foreach (var go in objects.ToArray())
-                if (!go.destroyed && !go.inTemplate && go.activeInHierarchy)
-                    foreach (var c in go.components.ToArray())
-                        if (c is MonoBehaviour mb && !mb.destroyed)
-                            yield return mb;
-        }
-
+        /// <summary>The components of type T on the active objects in the game.</summary>
         internal static IEnumerable<T> live<T>() where T : Component
         {
             foreach (var go in objects.ToArray())
                 if (!go.destroyed && !go.inTemplate && go.activeInHierarchy)
-                    foreach (var c in go.components)
-                        if (c is T t)
+                    foreach (var c in go.components.ToArray())
+                        if (c is T t && !c.destroyed)
                             yield return t;
         }
 
@@ -258,7 +250,7 @@ namespace UnityEngine
         static void deliver(EventType type, KeyCode key)
         {
             Event.current = new Event { type = type, keyCode = key };
-            foreach (var mb in behaviours())
+            foreach (var mb in live<MonoBehaviour>())
                 call(mb, "OnGUI");
             Event.current = null;
         }
@@ -285,7 +277,7 @@ namespace UnityEngine
         public static void Frame()
         {
             frameCount++;
-            foreach (var mb in behaviours())
+            foreach (var mb in live<MonoBehaviour>())
             {
                 if (mb.awoken && !mb.started)
                 {
