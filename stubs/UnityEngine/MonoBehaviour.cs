@@ -1,6 +1,5 @@
 // Stand-in for the game engine: behaviours and their coroutines.
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
