@@ -174,6 +174,7 @@ public class CreatureManager : MonoBehaviour {
 
 		foreach (Creature c in creatureList.creatures) {
 			c.mapPosition = findValidNewPosition (maze, creatureList);
+			c.updatePosition ();
 		}
 	}
 

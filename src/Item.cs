@@ -83,6 +83,7 @@ public class Item : MonoBehaviour {
   public virtual void loadFromSaveData(ItemSaveData saveData)
   {
     mapPosition = saveData.mapPosition;
+    updatePosition();
     revealed = saveData.revealed;
   }
 	

@@ -66,6 +66,8 @@ public class CommandTests
         Assert.Equal(1, gameController.player.mazeLevel);
         Assert.Same(gameController.mazeManager.mazeList[1], gameController.currentMaze);
         Assert.Equal(new IntVector2(3, 23), gameController.player.mapPosition);
+        var creature = gameController.mazeManager.creatureManager.creatureLists[1].creatures[0];
+        Assert.Equal(new Vector3((creature.mapPosition.x - 16) * 8, (creature.mapPosition.y - 16) * -6, creature.transform.position.z), creature.transform.position);
         Assert.Contains(". _", Scene.bottom(gameController));
         Scene.play("climb up\n", 3.5f);
         Assert.Equal(0, gameController.player.mazeLevel);
@@ -205,7 +207,8 @@ public class CommandTests
     public void saveAndLoadRestoreTheGameAlsoAfterARestart()
     {
         var gameController = game();
-        Scene.play("pull right torch\nuse right\npull left sword\nturn left\nzsave cave\n", 2f);
+        Scene.give(gameController, hand.kRight, "haleFlask");
+        Scene.play("drop right\npull right torch\nuse right\npull left sword\nturn left\nzsave cave\n", 2f);
         var creatures = gameController.mazeManager.creatureManager.creatureLists[0].creatures;
         var creature = creatures[0].mapPosition;
         Scene.play("turn right\nmove\ndrop left\nzload cave\n", 3f);
@@ -221,6 +224,8 @@ public class CommandTests
         Assert.Equal("SWORD", player.leftHand.itemType.name);
         Assert.Same(player.backpack[0], player.litTorch);
         Assert.Equal(creature, gameController.mazeManager.creatureManager.creatureLists[0].creatures[0].mapPosition);
+        var item = gameController.currentMaze.itemsOnFloor[0];
+        Assert.Equal(new Vector3((item.mapPosition.x - 16) * 8, (item.mapPosition.y - 16) * -6, item.transform.position.z), item.transform.position);
         Assert.Empty(Engine.errors);
     }
 }
