@@ -78,7 +78,7 @@ namespace UnityEngine
         /// <summary>Calls Awake once on each behaviour of an active object in the game.</summary>
         internal static void wake(GameObject go)
         {
-            if (go.inTemplate || !go.activeInHierarchy)
+            if (!go.inGame)
                 return;
             foreach (var c in go.components.ToArray())
             {
@@ -129,7 +129,7 @@ namespace UnityEngine
         internal static IEnumerable<T> live<T>() where T : Component
         {
             foreach (var go in objects.ToArray())
-                if (!go.destroyed && !go.inTemplate && go.activeInHierarchy)
+                if (go.inGame)
                     foreach (var c in go.components.ToArray())
                         if (c is T t && !c.destroyed)
                             yield return t;
@@ -138,7 +138,7 @@ namespace UnityEngine
         internal static Coroutine startCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
             var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
-            if (owner.destroyed || owner.gameObject.inTemplate || !owner.gameObject.activeInHierarchy)
+            if (owner.destroyed || !owner.gameObject.inGame)
             {
                 c.stopped = true;
                 return c;
@@ -259,7 +259,7 @@ namespace UnityEngine
         static void useControl(string line)
         {
             var words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            var target = objects.Find(go => words.Length > 0 && go.name == words[0] && !go.destroyed && !go.inTemplate && go.activeInHierarchy);
+            var target = objects.Find(go => words.Length > 0 && go.name == words[0] && go.inGame);
             var slider = target?.GetComponent<UI.Slider>();
             var button = target?.GetComponent<UI.Button>();
             if (slider != null && words.Length > 1 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var value))

@@ -32,11 +32,12 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A prefab template, or an object inside one: it takes no part in the game.
+        /// Active in the game: neither destroyed nor a prefab template or inside one, which take no
+        /// part in it.
         /// </summary>
-        internal bool inTemplate
+        internal bool inGame
         {
-            get { return template || (transform.parent != null && transform.parent.gameObject.inTemplate); }
+            get { return !template && active && !destroyed && (transform.parent == null || transform.parent.gameObject.inGame); }
         }
 
         public void SetActive(bool value)
