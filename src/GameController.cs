@@ -213,6 +213,7 @@ public class GameController : MonoBehaviour
             keyboardController.createPrompt(true);
             mazeManager.creatureManager.randomizeCreaturePositions(currentMaze);
             mazeManager.creatureManager.activateCreaturesOnLevel(wizardDead ? -1 : currentMazeLevel, true);
+            StartCoroutine("generateCreatureTimer");
             StartCoroutine("scheduler");
         }
         else if (playingGame)
@@ -681,6 +682,7 @@ public class GameController : MonoBehaviour
                 Destroy(item.gameObject);
             }
         }
+        player.StartCoroutine("heartSlowTimer");
         climbing = true;
         // Ends this coroutine and the scheduler. The fade's completion path is then expected to
         // bring the game back through prepareMessageComplete.
@@ -701,12 +703,12 @@ public class GameController : MonoBehaviour
         player.backpack.Clear();
         if (null != player.leftHand)
         {
-            Destroy(player.leftHand);
+            Destroy(player.leftHand.gameObject);
             player.leftHand = null;
         }
         if (null != player.rightHand)
         {
-            Destroy(player.rightHand);
+            Destroy(player.rightHand.gameObject);
             player.rightHand = null;
         }
         refreshStatusScreen();
@@ -791,8 +793,8 @@ public class GameController : MonoBehaviour
         if (climbedUp)
         {
             // Stops the scheduler and timers for the level change, then starts the heartbeat again
-            // so it keeps going while the prepare message is shown. The creature spawn timer is
-            // not started again here.
+            // so it keeps going while the prepare message is shown. The creature spawn timer
+            // starts again with the scheduler once the message is done.
             StopAllCoroutines();
             StartCoroutine("heartbeat");
             examineMode = false;
@@ -1228,6 +1230,7 @@ public class GameController : MonoBehaviour
         keyboardController.active = true;
         // On load, creatures are activated with false, unlike the true used at normal start.
         mazeManager.creatureManager.activateCreaturesOnLevel((wizardDead ? -1 : currentMazeLevel), false);
+        StartCoroutine("generateCreatureTimer");
         StartCoroutine("scheduler");
     }
 

@@ -36,6 +36,7 @@ public class GraphicsManager : MonoBehaviour {
     public AudioClip wizFadeInSound;
     public AudioClip wizFadeCrashSound;
     private Coroutine wizFadeCoroutine;
+    private Coroutine turnCoroutine;
     private AudioSource audioPlayer;
     private Torch faintTorch;
 
@@ -130,17 +131,17 @@ public class GraphicsManager : MonoBehaviour {
 
         switch (tDir) {
             case turnDirection.kLeft: {
-                    yield return StartCoroutine(drawTurn(turnOffsetX, screenFrame.width - turnOffsetX, turnDelta));
+                    yield return turnCoroutine = StartCoroutine(drawTurn(turnOffsetX, screenFrame.width - turnOffsetX, turnDelta));
                 }
                 break;
 
             case turnDirection.kRight: {
-                    yield return StartCoroutine(drawTurn(screenFrame.width - turnOffsetX, turnOffsetX, -turnDelta));
+                    yield return turnCoroutine = StartCoroutine(drawTurn(screenFrame.width - turnOffsetX, turnOffsetX, -turnDelta));
                 }
                 break;
 
             case turnDirection.kAround: {
-                    yield return StartCoroutine(drawTurn(screenFrame.width - turnOffsetX, turnOffsetX, -turnDelta, 2));
+                    yield return turnCoroutine = StartCoroutine(drawTurn(screenFrame.width - turnOffsetX, turnOffsetX, -turnDelta, 2));
                 }
                 break;
         }
@@ -343,7 +344,9 @@ public class GraphicsManager : MonoBehaviour {
             StopCoroutine(wizFadeCoroutine);
             wizFadeCoroutine = null;
         }
-        StopCoroutine("drawTurn");
+        if (null != turnCoroutine) {
+            StopCoroutine(turnCoroutine);
+        }
         StopCoroutine("playWizFadeCrashSound");
         StopCoroutine("wizFader");
         audioPlayer.Stop();

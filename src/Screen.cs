@@ -333,7 +333,7 @@ public class Screen : MonoBehaviour
       //
       pixels.AddRange(screenToScroll.GetPixels(screenRemaining.x, screenRemaining.y,
         screenRemaining.width, screenRemaining.height));
-      pixels.CopyTo(blank, numPixels < 0 ? scrollPixels : 0);
+      pixels.CopyTo(blank, numPixels < 0 ? scrollPixels * screenToScroll.width : 0);
     }
 
     // apply the blanked out pixels

@@ -124,10 +124,10 @@ public class Torch : Item
     {
         base.loadFromSaveData(saveData);
 
-        // burnTime is rebuilt from saved pops; a zero delay makes the division below fail.
+        // burnTime is rebuilt from saved pops; with a zero delay there are no pops and it stays.
         burnPopMultiplier = torchBurnTimerDelay == 0 ? 0 : 60 / torchBurnTimerDelay;
         numBurnPopsRemaining = saveData.numBurnPopsRemaining;
-        burnTime = numBurnPopsRemaining / burnPopMultiplier;
+        burnTime = burnPopMultiplier == 0 ? burnTime : numBurnPopsRemaining / burnPopMultiplier;
         lightMagical = Mathf.Min(lightMagical, burnTime);
         lightPhysical = Mathf.Min(lightPhysical, burnTime);
 
@@ -141,7 +141,7 @@ public class Torch : Item
         {
             unrevealedTorch.burnPopMultiplier = unrevealedTorch.torchBurnTimerDelay == 0 ? 0 : 60 / unrevealedTorch.torchBurnTimerDelay;
             unrevealedTorch.numBurnPopsRemaining = saveData.unrevealedNumBurnPopsRemaining;
-            unrevealedTorch.burnTime = unrevealedTorch.numBurnPopsRemaining / unrevealedTorch.burnPopMultiplier;
+            unrevealedTorch.burnTime = unrevealedTorch.burnPopMultiplier == 0 ? unrevealedTorch.burnTime : unrevealedTorch.numBurnPopsRemaining / unrevealedTorch.burnPopMultiplier;
             unrevealedTorch.lightMagical = Mathf.Min(unrevealedTorch.lightMagical, unrevealedTorch.burnTime);
             unrevealedTorch.lightPhysical = Mathf.Min(unrevealedTorch.lightPhysical, unrevealedTorch.burnTime);
         }

@@ -226,6 +226,11 @@ public class CommandTests
         Assert.Equal(creature, gameController.mazeManager.creatureManager.creatureLists[0].creatures[0].mapPosition);
         var item = gameController.currentMaze.itemsOnFloor[0];
         Assert.Equal(new Vector3((item.mapPosition.x - 16) * 8, (item.mapPosition.y - 16) * -6, item.transform.position.z), item.transform.position);
+        Scene.calm(gameController);
+        creatures = gameController.mazeManager.creatureManager.creatureLists[0].creatures;
+        var count = creatures.Count;
+        Scene.play("", 301f);
+        Assert.Equal(count + 1, creatures.Count);
         Assert.Empty(Engine.errors);
     }
 }

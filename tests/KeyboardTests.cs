@@ -16,6 +16,8 @@ public class KeyboardTests
         var gameController = Scene.newGame();
         Scene.play("\nfly\n", 0.2f);
         Assert.Equal("|.|. FLY ???|. _", Scene.bottom(gameController));
+        gameController.screen.scrollScreenVertically(drawableScreenIndex.kBottomScreen, -8);
+        Assert.Equal("||.|. FLY ???", Scene.bottom(gameController));
     }
 
     [Fact]

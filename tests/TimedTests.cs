@@ -55,6 +55,8 @@ public class TimedTests
         Assert.False(made.inactive);
         Assert.NotEqual(new IntVector2(-1, -1), made.mapPosition);
         Scene.calm(gameController);
+        Scene.play("", 301f);
+        Assert.Equal(count + 2, creatures.Count);
         made.inactive = false;
         made.StartCoroutine("actionTimer");
         Scene.play("", 6f);
