@@ -189,7 +189,7 @@ public class Creature : MonoBehaviour {
 
     var dirToPlayer = directionToPlayer();
     // Only the four straight directions qualify; diagonal results from directionToPlayer are above
-    // West and fall through to the random search.
+    // kLeft and fall through to the random search.
     if (dirToPlayer <= mazeDirectionIndex.kLeft && canWalkStraightToPlayer(dirToPlayer)) {
       pos = maze.stepPositionInDirection(pos, dirToPlayer);
       facingDirection = dirToPlayer;

@@ -773,7 +773,7 @@ public class GameController : MonoBehaviour
 
     void commandClimb(Keyword[] keywords)
     {
-        bool climbedUp = false;
+        bool climbed = false;
         var dirIndex = Array.IndexOf(keywords[(int)keywordIndex.kCommand].directions, keywords[(int)keywordIndex.kDirection]);
         // Up is checked by its own feature test, and any other direction counts as down. Only a
         // test that passes changes the level index.
@@ -782,15 +782,15 @@ public class GameController : MonoBehaviour
             if (vfManager.canClimbUp(currentMazeLevel, player.mapPosition))
             {
                 currentMaze = mazeManager.mazeList[--currentMazeLevel];
-                climbedUp = true;
+                climbed = true;
             }
         }
         else if (vfManager.canClimbDown(currentMazeLevel, player.mapPosition))
         {
             currentMaze = mazeManager.mazeList[++currentMazeLevel];
-            climbedUp = true;
+            climbed = true;
         }
-        if (climbedUp)
+        if (climbed)
         {
             // Stops the scheduler and timers for the level change, then starts the heartbeat again
             // so it keeps going while the prepare message is shown. The creature spawn timer
@@ -925,12 +925,12 @@ public class GameController : MonoBehaviour
         turnDirection tDir = turnDirection.kLeft;
         mazeDirectionIndex mazeDir;
         int dirIndex; 
-        // A bare move command steps forward. kLater is used as its direction index, so it takes
+        // A bare move command steps forward. kForward is used as its direction index, so it takes
         // the jump path when that index is above kRight.
         if (keywords.Length == 1)
         {
             mazeDir = player.facingDirection;
-            dirIndex = (int)directionIndex.kLater;
+            dirIndex = (int)directionIndex.kForward;
         }
         else
         {
@@ -944,7 +944,7 @@ public class GameController : MonoBehaviour
         if (dirIndex > (int)directionIndex.kRight)
         {
             // jump movement.
-            currentMaze.drawPlayersView(player, true, ((int)directionIndex.kForward == dirIndex), examineMode, null);
+            currentMaze.drawPlayersView(player, true, ((int)directionIndex.kBack == dirIndex), examineMode, null);
             yield return new WaitForSeconds(moveDelay);
             if (canMove)
             {

@@ -280,10 +280,10 @@ public class GraphicsManager : MonoBehaviour {
         wizFadeCoroutine = null;
 
         // Ends with prepareMessageComplete after a short pause, like the before-game sequence.
-        StartCoroutine("wizFadeAfterWizardsImageDefeated2");
+        StartCoroutine("endWizFadeAfterWizardsImageDefeated");
     }
 
-    private IEnumerator wizFadeAfterWizardsImageDefeated2() {
+    private IEnumerator endWizFadeAfterWizardsImageDefeated() {
         yield return new WaitForSeconds(0.25f);
         gameController.prepareMessageComplete();
     }

@@ -68,7 +68,7 @@ public class KeyboardController : MonoBehaviour {
         return s;
     }
 
-    // processes the key buffer until it find kKeyboardEnterString, for return pressed, leaving the rest of the buffer for later processing.
+    // processes the key buffer until it find kEnterString, for return pressed, leaving the rest of the buffer for later processing.
     public Keyword[] processbuffer () {
         Keyword[] gameCommands = null;
 

@@ -31,8 +31,8 @@ public class Player : MonoBehaviour
     public IntVector2 defenseMultipliers
     {
         get {
-            hand enhandedHand = totalDefenseValueForHand(hand.kLeft) < totalDefenseValueForHand(hand.kRight) ? hand.kLeft : hand.kRight;
-            return defenseMultipliersForHand(enhandedHand);
+            hand shieldHand = totalDefenseValueForHand(hand.kLeft) < totalDefenseValueForHand(hand.kRight) ? hand.kLeft : hand.kRight;
+            return defenseMultipliersForHand(shieldHand);
         }
     }
 

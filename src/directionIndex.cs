@@ -8,10 +8,10 @@ public enum directionIndex
 	kLeft = 0, kRight = 1,
 
 	//MOVE's third direction, BACK
-	kForward = 2,
+	kBack = 2,
 
 	//Stands for a bare MOVE, which steps forward
-	kLater = 3,
+	kForward = 3,
 
 	//UP comes first for CLIMB
 	kUp = 0
