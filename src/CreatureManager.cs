@@ -55,7 +55,7 @@ public class CreatureManager : MonoBehaviour {
 					// On level 2 outside play, the first creature draws three extra random
 					// positions first, shifting which spots the randomizer produces for everything
 					// after.
-					if ((mazeIndex == 2) && !gameController.playingGame && (creatureCount == 0)) {
+					if ((mazeIndex == (int)mazeLevelIndex.kThird) && !gameController.playingGame && (creatureCount == 0)) {
 						findValidNewPosition (maze, creatureList);
 						findValidNewPosition (maze, creatureList);
 						findValidNewPosition (maze, creatureList);
@@ -82,7 +82,7 @@ public class CreatureManager : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Retries until it lands on a square whose value is not 255, not holding another creature on
+	/// Retries until it lands on a square that is not solid rock, not holding another creature on
 	/// this list, and not the origin on level 2 outside play. Loops forever if no such square
 	/// exists.
 	/// </summary>
@@ -91,10 +91,10 @@ public class CreatureManager : MonoBehaviour {
 
 		do {
 			pos = maze.randomizer.randomMazePosition(32, 32);
-		} while (255 == maze.getPositionValue(pos) || 
+		} while (Maze.kWallValue == maze.getPositionValue(pos) || 
 			(null != creatureAtPosition(pos, creatureList.creatures) 
 				) || 
-			((maze.mazeLevel == 2) && ((!gameController.playingGame) && (IntVector2.zero() == pos))));
+			((maze.mazeLevel == (int)mazeLevelIndex.kThird) && ((!gameController.playingGame) && (IntVector2.zero() == pos))));
 
 		return pos;
 	}

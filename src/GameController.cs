@@ -101,7 +101,7 @@ public class GameController : MonoBehaviour
         var statusScreenFrame = screen.screenFrame(drawableScreenIndex.kStatusScreen);
         // Characters are assumed to be 8 pixels wide, e.g. a 256-pixel status frame fits 32
         // characters.
-        statusScreenMaxChars = statusScreenFrame.width / 8;
+        statusScreenMaxChars = statusScreenFrame.width / KeyboardController.kCharWidth;
         vfManager.createFromOrigGameInfo();
         startNewGame(true);
     }
@@ -235,7 +235,7 @@ public class GameController : MonoBehaviour
         refreshStatusScreen();
         currentMaze.drawPlayersView(player, false, false, false, null);
         keyboardController.createPrompt(true);
-        mazeManager.creatureManager.activateCreaturesOnLevel(0, true);
+        mazeManager.creatureManager.activateCreaturesOnLevel((int)mazeLevelIndex.kFirst, true);
         StartCoroutine("generateCreatureTimer");
         StartCoroutine("scheduler");
     }
@@ -301,9 +301,9 @@ public class GameController : MonoBehaviour
                 // last one.
                 yield return new WaitForSeconds((keywordIndex == keywords.Length ? 0f : 1.75f));
             }
-            // "v" is added after the keywords to move on to showing the results, as with a real
-            // command.
-            keyboardController.addStringToBuffer("v");  // do the "command" that moves to verifying results.
+            // kEnterString is added after the keywords to move on to showing the results, as with a
+            // real command.
+            keyboardController.addStringToBuffer(KeyboardController.kEnterString);  // do the "command" that moves to verifying results.
         }
         else
         {
@@ -667,11 +667,10 @@ public class GameController : MonoBehaviour
         currentMaze.randomizer.spin(-1);
         do
         {
-            // Repeats until the spot is not 255, which this code treats as a square the player
-            // must not be placed on.
+            // Repeats until the spot is not solid rock, where the player must not be placed.
             player.mapPosition = currentMaze.randomizer.randomMazePosition(32, 32);
         }
-        while (currentMaze.getPositionValue(player.mapPosition) == 255);
+        while (currentMaze.getPositionValue(player.mapPosition) == Maze.kWallValue);
         // Copied to an array first because items are taken out of the backpack while looping.
         var dropItems = player.backpack.ToArray();
         foreach (Item item in dropItems)

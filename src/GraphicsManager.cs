@@ -230,7 +230,7 @@ public class GraphicsManager : MonoBehaviour {
     private IEnumerator wizFadeBeforeGame() {
         clearStatusAndBottomScreens(true);
         // The handle is kept so displayPrepareMessage can cut a running fade short.
-        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[9]));
+        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[(int)creatureTypeIndex.kWizard]));
         yield return wizFadeCoroutine;
         yield return StartCoroutine("playWizFadeCrashSound");
 
@@ -244,7 +244,7 @@ public class GraphicsManager : MonoBehaviour {
         yield return StartCoroutine("playWizFadeCrashSound");
 
         // re-fade wizard
-        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[9], false));
+        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[(int)creatureTypeIndex.kWizard], false));
         yield return wizFadeCoroutine;
         wizFadeCoroutine = null;
 
@@ -260,7 +260,7 @@ public class GraphicsManager : MonoBehaviour {
         clearStatusAndBottomScreens();
         screen.clearScreen(drawableScreenIndex.kTopScreen);
         // Fade factor 0 draws the wizard at full brightness with no fade-in.
-        screen.drawVectorListArray(creatureVLAs[9], 127f, 0);
+        screen.drawVectorListArray(creatureVLAs[(int)creatureTypeIndex.kWizard], 127f, 0);
         screen.applyChanges();
         yield return StartCoroutine("playWizFadeCrashSound");
 
@@ -275,7 +275,7 @@ public class GraphicsManager : MonoBehaviour {
         yield return StartCoroutine("playWizFadeCrashSound");
 
         // re-fade wizard
-        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[9], false));
+        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[(int)creatureTypeIndex.kWizard], false));
         yield return wizFadeCoroutine;
         wizFadeCoroutine = null;
 
@@ -290,7 +290,7 @@ public class GraphicsManager : MonoBehaviour {
 
     private IEnumerator wizFadeOnPlayerDeath() {
         clearStatusAndBottomScreens();
-        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[9]));
+        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[(int)creatureTypeIndex.kWizard]));
         yield return wizFadeCoroutine;
         wizFadeCoroutine = null;
 
@@ -303,7 +303,7 @@ public class GraphicsManager : MonoBehaviour {
 
     private IEnumerator wizFadeAfterWinning() {
         clearStatusAndBottomScreens();
-        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[11]));
+        wizFadeCoroutine = StartCoroutine(wizFader(creatureVLAs[(int)creatureTypeIndex.kWizardWithStars]));
         yield return wizFadeCoroutine;
         wizFadeCoroutine = null;
 

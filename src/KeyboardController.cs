@@ -55,10 +55,9 @@ public class KeyboardController : MonoBehaviour {
     private string convertKeyEventToString(KeyCode keyCode) {
         // Only letters, enter and backspace are mapped; every other key becomes a space.
         string s = " ";
-        int keyCodeInt = (int)keyCode;
 
-        // 97..122 are the KeyCode values for A..Z, whose ToString gives the capital letter.
-        if (keyCodeInt >= 97 && keyCodeInt <= 122) {
+        // The KeyCode values A..Z give the capital letter from ToString.
+        if (keyCode >= KeyCode.A && keyCode <= KeyCode.Z) {
             s = keyCode.ToString();
         } else {
             s = (keyCode == KeyCode.Return || keyCode == KeyCode.KeypadEnter) ? kEnterString : 

@@ -143,7 +143,7 @@ public class Player : MonoBehaviour
     {
         heartSlowTimerPopped = false;
         // Each heartDelay unit is 0.017 seconds, about one frame at 60 per second.
-        yield return new WaitForSeconds(heartDelay * 0.017f);
+        yield return new WaitForSeconds(heartDelay * GameController.kJiffy);
         heartSlowTimerPopped = true;
     }
 

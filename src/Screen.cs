@@ -256,11 +256,11 @@ public class Screen : MonoBehaviour
   public void drawBitmap(drawableScreenIndex screenIndex, Bitmap bitmap, IntVector2 charPos, bool inverse = false)
   {
     // characters are 8x8 pixels
-    int yBitmapCounter = charPos.y * 8;
+    int yBitmapCounter = charPos.y * KeyboardController.kCharHeight;
 
     foreach (var list in bitmap.boolLists) {
 
-      int xBitmapCounter = charPos.x * 8;
+      int xBitmapCounter = charPos.x * KeyboardController.kCharWidth;
 
       foreach (var pixel in list.bools) {
         // Set bits draw in the foreground color unless inverse flips the pair.
