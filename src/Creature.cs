@@ -208,7 +208,7 @@ public class Creature : MonoBehaviour {
       // The top bit of the random byte picks the starting turn, and about one call in four shifts
       // it by one, varying the order of the directions scanned.
       int turnInt = (rand & 0x80) == 0 ? (int)mazeDirectionIndex.kLeft : (int)mazeDirectionIndex.kUp;
-      int turnDir = turnInt + ((int)(rand & 0x03) == 0 ? 1 : 0); 
+      int turnDir = turnInt + ((rand & 0x03) == 0 ? 1 : 0); 
       for (int i = 0; i < (int)mazeDirectionIndex.kDirectionCount; ++i) {
 
         // to scan nearby directions, go straight ahead, turn

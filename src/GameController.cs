@@ -206,8 +206,7 @@ public class GameController : MonoBehaviour
             currentScreenType = (currentScreenType == screenTypeIndex.kBlackScreenWithStripe ? screenTypeIndex.kBlackScreen : screenTypeIndex.kBlackScreenWithStripe);
             screen.changeToScreen(currentScreenType);
             // Swaps which heart group shows, to follow the screen style switch above.
-            int hIndex = (0 == heartIndex ? 1 : 0);
-            startHeart(hIndex);
+            startHeart(0 == heartIndex ? 1 : 0);
             refreshStatusScreen();
             currentMaze.drawPlayersView(player, false, false, false, null);
             keyboardController.createPrompt(true);

@@ -164,10 +164,6 @@ public class KeyboardController : MonoBehaviour {
         } else {
             Keyword[] parsedCmds = parser.parseWordsIntoKeywords(cmdWords);
             if (parsedCmds.Length > 0) {
-                string s = string.Empty;
-                foreach (Keyword keyword in parsedCmds) {
-                    s += keyword.name + " ";
-                }
                 return parsedCmds;
             } else {
                 badCommand();
@@ -177,11 +173,8 @@ public class KeyboardController : MonoBehaviour {
     }
 
     public void badCommand() {
-        char c;
-
         for (int i = 0; i < kBadCommandSuffix.Length; i++) {
-            c = kBadCommandSuffix[i];
-            screen.drawCharacter(drawableScreenIndex.kBottomScreen, c, cursorPos);
+            screen.drawCharacter(drawableScreenIndex.kBottomScreen, kBadCommandSuffix[i], cursorPos);
             cursorPos = calcCursorPositionForward();
         }
 
@@ -189,11 +182,8 @@ public class KeyboardController : MonoBehaviour {
     }
 
     public void displayHit() {
-        char c;
-
         for (int i = 0; i < kHitCreatureSuffix.Length; i++) {
-            c = kHitCreatureSuffix[i];
-            screen.drawCharacter(drawableScreenIndex.kBottomScreen, c, cursorPos);
+            screen.drawCharacter(drawableScreenIndex.kBottomScreen, kHitCreatureSuffix[i], cursorPos);
             cursorPos = calcCursorPositionForward();
         }
 

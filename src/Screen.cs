@@ -31,8 +31,7 @@ public class Screen : MonoBehaviour
     // drawable screens come first; come from Sprites
 
     for (int i = 0; i < (int)drawableScreenIndex.kDrawableScreenCount; ++i) {
-      var r = screenSpriteRenderers[i];
-      screens.Add(r.sprite.texture);
+      screens.Add(screenSpriteRenderers[i].sprite.texture);
     }
 
     var tvs = screens[(int)drawableScreenIndex.kTopScreen];
@@ -343,8 +342,7 @@ public class Screen : MonoBehaviour
 
   public void showMapScreen(bool show = true)
   {
-    var me = screenSpriteRenderers[(int)drawableScreenIndex.kMazeScreen].gameObject;
-    me.SetActive(show);
+    screenSpriteRenderers[(int)drawableScreenIndex.kMazeScreen].gameObject.SetActive(show);
 
     // update map state
     showingMap = show;
