@@ -923,12 +923,12 @@ public class GameController : MonoBehaviour
         turnDirection tDir = turnDirection.kLeft;
         mazeDirectionIndex mazeDir;
         int dirIndex; 
-        // A bare move command steps forward. kForward is used as its direction index, so it takes
+        // A bare move command steps forward. kLater is used as its direction index, so it takes
         // the jump path when that index is above kRight.
         if (keywords.Length == 1)
         {
             mazeDir = player.facingDirection;
-            dirIndex = (int)directionIndex.kForward;
+            dirIndex = (int)directionIndex.kLater;
         }
         else
         {
@@ -942,7 +942,7 @@ public class GameController : MonoBehaviour
         if (dirIndex > (int)directionIndex.kRight)
         {
             // jump movement.
-            currentMaze.drawPlayersView(player, true, ((int)directionIndex.kBack == dirIndex), examineMode, null);
+            currentMaze.drawPlayersView(player, true, ((int)directionIndex.kForward == dirIndex), examineMode, null);
             yield return new WaitForSeconds(moveDelay);
             if (canMove)
             {

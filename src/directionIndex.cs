@@ -8,10 +8,10 @@ public enum directionIndex
 	kLeft = 0, kRight = 1,
 
 	//MOVE's third direction, BACK
-	kBack = 2,
+	kForward = 2,
 
 	//Stands for a bare MOVE, which steps forward
-	kForward = 3,
+	kLater = 3,
 
 	//UP comes first for CLIMB
 	kUp = 0
